@@ -1,5 +1,8 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading.Tasks;
 using Microsoft.Data.Sqlite;
 using Xunit;
 
@@ -105,6 +108,29 @@ namespace iKeeperService.Tests
             Assert.InRange((ntp.date - DateTime.Now.AddHours(-9)).TotalSeconds, -5, 5);
 
             Assert.False(Util.getTimeNTP("no-such-host.invalid,127.0.0.2", -9).isSuccess);
+        }
+
+        [Fact]
+        public void NtpRepliesThatCantBeUsedAreRefused()
+        {
+            // Header bytes 0 and 1: a usable reply (leap 0, version 4, Server mode, stratum 8), then
+            // leap indicator Alarm, a reply in Client mode and stratum Unspecified.
+            byte[][] headers = { new byte[] { 0x24, 8 }, new byte[] { 0xE4, 8 }, new byte[] { 0x23, 8 }, new byte[] { 0x24, 0 } };
+            bool[] usable = { true, false, false, false };
+            for (int i = 0; i < headers.Length; i++)
+            {
+                using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Parse("127.0.0.3"), 123)))
+                {
+                    server.Client.ReceiveTimeout = 5000;
+                    Task<NtpInfo> ntp = Task.Run(() => Util.getTimeNTP("127.0.0.3", -9));
+                    IPEndPoint client = null;
+                    server.Receive(ref client);
+                    byte[] reply = new byte[48];
+                    headers[i].CopyTo(reply, 0);
+                    server.Send(reply, reply.Length, client);
+                    Assert.Equal(usable[i], ntp.Result.isSuccess);
+                }
+            }
         }
     }
 }
