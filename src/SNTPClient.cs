@@ -11,7 +11,7 @@ namespace iKeeperService
     {
         private const int TIMEOUT_MS = 3000;
         private string host;
-        private byte[] data = new byte[48];
+        private byte[] data;
 
         public SNTPClient(string host)
         {
@@ -43,17 +43,21 @@ namespace iKeeperService
         /// </summary>
         public void Connect(bool updateSystemTime)
         {
-            data = new byte[48];
+            byte[] request = new byte[48];
             // Version 3; on the wire a mode is its _Mode value plus one.
-            data[0] = (byte)((3 << 3) | ((int)_Mode.Client + 1));
+            request[0] = (byte)((3 << 3) | ((int)_Mode.Client + 1));
 
             using (UdpClient udp = new UdpClient(AddressFamily.InterNetwork))
             {
                 udp.Client.ReceiveTimeout = TIMEOUT_MS;
                 udp.Connect(host, 123);
-                udp.Send(data, data.Length);
+                udp.Send(request, request.Length);
                 IPEndPoint remote = null;
                 data = udp.Receive(ref remote);
+            }
+            if (data.Length < 48)
+            {
+                throw new Exception("[svr]SNTP reply from " + host + " is too short");
             }
 
             int mode = data[0] & 7;
@@ -62,7 +66,7 @@ namespace iKeeperService
             _Stratum stratum = data[1] == 0 ? _Stratum.Unspecified : data[1] == 1 ? _Stratum.PrimaryReference
                 : data[1] < 16 ? _Stratum.SecondaryReference : _Stratum.Reserved;
 
-            if (data.Length < 48 || leap == _LeapIndicator.Alarm || replyMode != _Mode.Server || stratum == _Stratum.Unspecified)
+            if (leap == _LeapIndicator.Alarm || replyMode != _Mode.Server || stratum == _Stratum.Unspecified)
             {
                 throw new Exception("[svr]SNTP reply from " + host + " can't be used");
             }
