@@ -120,9 +120,12 @@ namespace iKeeperService
                 
                     // A count of 0 means the current day and hour match no allowed rule. The
                     // counter is raised to 9999 only once, so later ticks keep counting up from
-                    // there.
+                    // there; an allowed hour resets it, so the delay starts again.
                     if (use_status == 0 && use_quota < 9999) {
                         use_quota = 9999;
+                    }
+                    else if (use_status != 0) {
+                        use_quota = 0;
                     }
 
                     logger.Debug("[svr]TimeMode=[" + (NTP.isSuccess ? "NTP" : "LOCAL") + "], Day of Week=[" + day + "], Hour=[" + now.ToLocalTime().Hour + "], Count=[" + use_status + "], UseQuota=[" + use_quota + "]");
@@ -132,9 +135,9 @@ namespace iKeeperService
                 // by one each further disallowed tick, so the machine goes down on tick
                 // shutdown_delay + 1. For example, with a delay of 5 the check sees 9999, 10000,
                 // up to 10004, and shuts down on the sixth tick. A delay of 0 shuts down on the
-                // first tick.
+                // first tick. A delay lowered mid-count shuts down at the next tick.
                 if ((limit_type == 1 && use_quota >= quota) ||
-                (limit_type == 2 && use_quota == 9999 + config.shutdown_delay))
+                (limit_type == 2 && use_quota >= 9999 + config.shutdown_delay))
                 {
                     logger.Info("[svr]System Shutdown!");
                     Util.shutdownWin32Invoke(config.shutdown_mode);

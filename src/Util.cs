@@ -18,17 +18,20 @@ namespace iKeeperService
         public static string getTimeNIST(string server, int port)
         {
             try {
-                TcpClient tcpc = new TcpClient(server, port);
-                if (tcpc.Connected)
+                using (TcpClient tcpc = new TcpClient(server, port))
                 {
-                    logger.Debug("[svr]TimeServer Connected!");
-                    StreamReader sr = new StreamReader(tcpc.GetStream());
-
-                    String time = sr.ReadToEnd().Trim();
-                    logger.Debug(time);
-                }
-                else {
-                    logger.Debug("[svr]TimeServer Can`t Connected!");
+                    if (tcpc.Connected)
+                    {
+                        logger.Debug("[svr]TimeServer Connected!");
+                        using (StreamReader sr = new StreamReader(tcpc.GetStream()))
+                        {
+                            String time = sr.ReadToEnd().Trim();
+                            logger.Debug(time);
+                        }
+                    }
+                    else {
+                        logger.Debug("[svr]TimeServer Can`t Connected!");
+                    }
                 }
             }
             catch (Exception ex) {
@@ -80,8 +83,8 @@ namespace iKeeperService
             RegistryKey localUser = Registry.CurrentUser;
             // CreateSubKey opens the key or creates it. CurrentUser is the hive of the account the
             // process runs under. Passing true writes 0 and passing false writes 1.
-            RegistryKey key = localUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\System");
-            key.SetValue("DisableTaskMgr", enable? 0 : 1, RegistryValueKind.DWord);
+            using (RegistryKey key = localUser.CreateSubKey("Software\\Microsoft\\Windows\\CurrentVersion\\Policies\\System"))
+                key.SetValue("DisableTaskMgr", enable? 0 : 1, RegistryValueKind.DWord);
         }
 
         public static bool checkEmail(string email)
@@ -168,7 +171,7 @@ namespace iKeeperService
                         operatingSystem = "95";
                         break;
                     case 10:
-                        if (vs.Revision.ToString() == "2222A")
+                        if (vs.Build == 2222)
                             operatingSystem = "98SE";
                         else
                             operatingSystem = "98";

@@ -90,6 +90,30 @@ namespace iKeeperService.Tests
         }
 
         [Fact]
+        public void AllowedHoursCountTheDelayAgainAfterAnAllowedHour()
+        {
+            Setup(2, 1, 0, 0);
+            Tick();
+            Sql("INSERT INTO day_config VALUES (@p0, @p1)", DateTime.Now.DayOfWeek.ToString().Substring(0, 3).ToUpper(), DateTime.Now.Hour);
+            Tick();
+            Sql("DELETE FROM day_config");
+
+            Assert.DoesNotContain("Win32Shutdown", Tick());
+            Assert.Contains("Win32Shutdown Flags=1", Tick());
+        }
+
+        [Fact]
+        public void AllowedHoursShutDownWhenTheDelayIsLoweredMidCount()
+        {
+            Setup(2, 3, 0, 0);
+            Tick();
+            Tick();
+            Sql("UPDATE config SET shutdown_delay = 0");
+
+            Assert.Contains("Win32Shutdown Flags=1", Tick());
+        }
+
+        [Fact]
         public void PausedTickCountsNothingAndShutsNothingDown()
         {
             Setup(1, 0, 0, 1);
