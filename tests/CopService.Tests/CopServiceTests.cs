@@ -30,6 +30,12 @@ namespace iKeeperService.Tests
                 "INSERT INTO config VALUES (@p0, '', '1', @p1, @p2, @p3)", limitType, shutdownDelay, quota, paused);
         }
 
+        // Adds an allowed-hours rule for the current day and hour.
+        private static void AllowThisHour()
+        {
+            Sql("INSERT INTO day_config VALUES (@p0, @p1)", DateTime.Now.DayOfWeek.ToString().Substring(0, 3).ToUpper(), DateTime.Now.Hour);
+        }
+
         private static object Sql(string sql, params object[] values)
         {
             using (SqliteConnection conn = new SqliteConnection("Data Source=" + Constant.APP_DB_FILE))
@@ -75,7 +81,7 @@ namespace iKeeperService.Tests
         public void AllowedHoursKeepTheMachineUpInsideARule()
         {
             Setup(2, 0, 0, 0);
-            Sql("INSERT INTO day_config VALUES (@p0, @p1)", DateTime.Now.DayOfWeek.ToString().Substring(0, 3).ToUpper(), DateTime.Now.Hour);
+            AllowThisHour();
 
             Assert.DoesNotContain("Win32Shutdown", Tick());
         }
@@ -94,7 +100,7 @@ namespace iKeeperService.Tests
         {
             Setup(2, 1, 0, 0);
             Tick();
-            Sql("INSERT INTO day_config VALUES (@p0, @p1)", DateTime.Now.DayOfWeek.ToString().Substring(0, 3).ToUpper(), DateTime.Now.Hour);
+            AllowThisHour();
             Tick();
             Sql("DELETE FROM day_config");
 
