@@ -130,14 +130,14 @@ namespace iKeeperService
         {
             ManagementBaseObject outParams = null;
             
-            ManagementClass mangementClass = new ManagementClass("Win32_OperatingSystem");
+            ManagementClass managementClass = new ManagementClass("Win32_OperatingSystem");
 
-            mangementClass.Get();
+            managementClass.Get();
 
             // A shutdown through WMI needs privileges enabled on the connection, otherwise the
             // call is refused.
-            mangementClass.Scope.Options.EnablePrivileges = true;
-            ManagementBaseObject inParams = mangementClass.GetMethodParameters("Win32Shutdown");
+            managementClass.Scope.Options.EnablePrivileges = true;
+            ManagementBaseObject inParams = managementClass.GetMethodParameters("Win32Shutdown");
 
             // The flags string is passed through unchanged as the Flags value, so
             // config.shutdown_mode must hold a value Win32Shutdown accepts.
@@ -146,7 +146,7 @@ namespace iKeeperService
 
             // The method runs on every instance returned, and outParams keeps only the last
             // result.
-            foreach (ManagementObject manageObject in mangementClass.GetInstances())
+            foreach (ManagementObject manageObject in managementClass.GetInstances())
             {
                 outParams = manageObject.InvokeMethod("Win32Shutdown", inParams, null);                
             }
