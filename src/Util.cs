@@ -58,9 +58,7 @@ namespace iKeeperService
             {
                 try
                 {
-                    SNTPClient sntp = null;
-
-                    sntp = new SNTPClient(timeSvrList[i]);
+                    SNTPClient sntp = new SNTPClient(timeSvrList[i]);
                     sntp.Connect(false);
                     DateTime curTime = sntp.ReceiveTimestamp;
 
