@@ -60,11 +60,9 @@ namespace iKeeperService
                 throw new Exception("[svr]SNTP reply from " + host + " is too short");
             }
 
-            int mode = data[0] & 7;
             _LeapIndicator leap = (_LeapIndicator)(data[0] >> 6);
-            _Mode replyMode = mode >= 1 && mode <= 5 ? (_Mode)(mode - 1) : _Mode.Unknown;
-            _Stratum stratum = data[1] == 0 ? _Stratum.Unspecified : data[1] == 1 ? _Stratum.PrimaryReference
-                : data[1] < 16 ? _Stratum.SecondaryReference : _Stratum.Reserved;
+            _Mode replyMode = (_Mode)((data[0] & 7) - 1);
+            _Stratum stratum = (_Stratum)data[1];
 
             if (leap == _LeapIndicator.Alarm || replyMode != _Mode.Server || stratum == _Stratum.Unspecified)
             {
